@@ -24,8 +24,8 @@ namespace UpdateManager
         static Http()
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            URL = defaultURL;
-            Port = defaultPort;
+            URL = Environment.GetEnvironmentVariable("UPDATEMANAGER_URL") ?? defaultURL;
+            Port = short.Parse(Environment.GetEnvironmentVariable("UPDATEMANAGER_PORT") ?? defaultPort.ToString());
 
             httpc = new HttpClient();
             httpc.Timeout = TimeSpan.FromSeconds(5);
