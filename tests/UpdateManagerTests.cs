@@ -13,6 +13,7 @@ namespace UpdateManager
         private const int port = 18443;
 
         private readonly string root;
+        private readonly string top;
         private Process server;
 
         public ServerFixture()
@@ -24,16 +25,16 @@ namespace UpdateManager
             File.WriteAllText(Path.Combine(documents, "update.csv"), "PCM,1.0.2\n");
             Environment.SetEnvironmentVariable("UPDATEMANAGER_URL", "localhost");
             Environment.SetEnvironmentVariable("UPDATEMANAGER_PORT", port.ToString());
+            top = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(top, "stubs", "update-server.sh")))
+            {
+                top = Path.GetDirectoryName(top.TrimEnd(Path.DirectorySeparatorChar));
+            }
             Start();
         }
 
         public void Start()
         {
-            string top = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(top, "stubs", "update-server.sh")))
-            {
-                top = Path.GetDirectoryName(top.TrimEnd(Path.DirectorySeparatorChar));
-            }
             server = Process.Start(new ProcessStartInfo("bash", "stubs/update-server.sh \"" + root + "\" " + port)
             {
                 UseShellExecute = false,
