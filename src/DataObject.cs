@@ -13,10 +13,10 @@ namespace UpdateManager
         {
             HttpResultCode result = Http.Get(filename);
 
-            while (!ReadDataBytes(filename)){}
+            ReadDataBytes(filename);
             if (result == HttpResultCode.NETWORK_ERROR)
             {
-                while (!ReadData(filename)) { }
+                ReadData(filename);
             }
             else 
             {

@@ -19,13 +19,13 @@ namespace UpdateManager
         public const short defaultPort = 443;
         private static readonly HttpClient httpc;
         static string URL { get; set; }
-        static short Port { get; set; }
+        static int Port { get; set; }
 
         static Http()
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             URL = Environment.GetEnvironmentVariable("UPDATEMANAGER_URL") ?? defaultURL;
-            Port = short.Parse(Environment.GetEnvironmentVariable("UPDATEMANAGER_PORT") ?? defaultPort.ToString());
+            Port = int.Parse(Environment.GetEnvironmentVariable("UPDATEMANAGER_PORT") ?? defaultPort.ToString());
 
             httpc = new HttpClient();
             httpc.Timeout = TimeSpan.FromSeconds(5);
@@ -88,7 +88,7 @@ namespace UpdateManager
 
         public static void SaveFile(string filename)
         {
-            while (!WriteFile(filename, Cache.GetBytes(filename))) { }
+            WriteFile(filename, Cache.GetBytes(filename));
         }
 
         public static string GetFile(string filename)

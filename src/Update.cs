@@ -25,9 +25,9 @@ namespace UpdateManager
             set { _name = value; }
         }
 
-        private ulong _version;
+        private Version _version;
 
-        public ulong Version
+        public Version Version
         {
             get { return _version; }
             set { _version = value; }
@@ -45,7 +45,7 @@ namespace UpdateManager
         public Update(string name, string version)
         {
             _name = name;
-            _version = ulong.Parse(version);
+            _version = new Version(version);
         }
     }
 }

@@ -40,9 +40,9 @@ namespace UpdateManager
                 string[] line = sr.ReadLine().Split(new char[] { ',' });
                 if (line.Length == 2)
                 {
-                    if (Update.ValidName(line[0]))
+                    if (Update.ValidName(line[0]) && Version.TryParse(line[1], out _))
                     {
-                        Add(new Update(line[0], line[1].Replace(".", "")));
+                        Add(new Update(line[0], line[1]));
                     }
                 }
             }
@@ -51,7 +51,7 @@ namespace UpdateManager
         public bool Find(string name, ref string version)
         {
             //Versione attuale
-            ulong currentVersion = ulong.Parse(version.Replace(".", ""));
+            Version currentVersion = new Version(version);
 
             if (Update.ValidName(name))
             {
