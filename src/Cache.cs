@@ -15,9 +15,9 @@ namespace UpdateManager
         }
 
 
-        public static void Add(string filename, string tmpfilename)
+        public static void Add(string filename, string path)
         {
-            files[filename] = tmpfilename;
+            files[filename] = path;
         }
 
         public static void AddBytes(string filename, byte[] data)
